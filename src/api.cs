@@ -123,7 +123,7 @@ namespace xidcusb
         /// The nom_ fields are the limits that ENGINE_LIMIT_ bits switch on.
         /// </summary>
         public uint nom_voltage;
-        public uint nom_input;
+        public uint nom_current;
         public uint nom_rpm;
         public uint flags;       // Various engine flags
         public int  antiplay;    //< antiplay

@@ -27,7 +27,7 @@ typedef struct {
     int32_t amp_vout1, amp_vout2, amp_vext, amp_vkey, amp_engcur, amp_tempkey;
     int32_t off_vout1, off_vout2, off_vext, off_vkey, off_engcur, off_tempkey;
 } calibration_settings_t;
-typedef struct { uint32_t nom_voltage, nom_input, nom_rpm, flags; int32_t antiplay; } engine_settings_t;
+typedef struct { uint32_t nom_voltage, nom_current, nom_rpm, flags; int32_t antiplay; } engine_settings_t;
 typedef struct {
     int32_t adc_va1, adc_va2, adc_vb1, adc_vext, adc_vsup, adc_acur, adc_bcur, adc_fullcur, adc_pot, adc_tempkey;
     int32_t cdc_va1, cdc_va2, cdc_vb1, cdc_vext, cdc_vsup, cdc_acur, cdc_bcur, cdc_fullcur, cdc_tempkey, cdc_dutycycle;
